@@ -13,9 +13,12 @@ public sealed class AyarDeposu
     {
         // The settings folder defaults to the roaming Solnomex folder; browser profiles go under
         // local app data instead.
-        _dizin = dizin ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Solnomex");
+        _dizin = dizin ?? VarsayilanDizin;
         Directory.CreateDirectory(_dizin);
     }
+
+    internal static string VarsayilanDizin =>
+        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Solnomex");
 
     private string Dosya => Path.Combine(_dizin, "tedarikciler.json");
 

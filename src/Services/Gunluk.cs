@@ -1,3 +1,5 @@
+using System.IO;
+
 namespace VelviRo.Services;
 
 /// <summary>Teşhis için küçük günlük dosyası.</summary>
@@ -7,4 +9,16 @@ public static class Gunluk
     /// Lock object for serializing writes to the log file.
     /// </summary>
     private static readonly object Kilit = new();
+
+    private static string Dosya => Path.Combine(AyarDeposu.VarsayilanDizin, "gunluk.log");
+
+    /// <summary>Zamanıyla bir satır ekler; yazılamazsa uygulama etkilenmez.</summary>
+    public static void Yaz(string metin)
+    {
+        lock (Kilit)
+        {
+            try { File.AppendAllText(Dosya, $"{DateTime.Now:yyyy-MM-dd HH:mm:ss} {metin}{Environment.NewLine}"); }
+            catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { }
+        }
+    }
 }

@@ -289,7 +289,7 @@ public partial class AnaWindow : Window
     {
         try
         {
-            await new GuncellemeServisi().DenetleAsync(this, kullanicidan: true);
+            await new GuncellemeServisi().DenetleAsync(this, sonucuGoster: true);
         }
         catch (Exception ex)
         {

@@ -75,6 +75,11 @@ public sealed class AyarDeposu
         {
             File.WriteAllBytes(yol, ico);
         }
+        else
+        {
+            // Reused content is dated now, so IkonYolu picks it over a newer-dated icon left locked.
+            File.SetLastWriteTimeUtc(yol, DateTime.UtcNow);
+        }
         // Üzerine yazılamaz: ikona bakan bir sekme olabiliyor, o sırada kilitli.
         foreach (string d in Directory.GetFiles(IkonDizini(), kod + "-*.ico").Where(d => !string.Equals(d, yol, StringComparison.OrdinalIgnoreCase)))
         {

@@ -56,16 +56,17 @@ public partial class KodGirisWindow : Window
 
     private async void BaglanTiklandi(object sender, RoutedEventArgs e)
     {
-        // Disabled while the request runs so repeated clicks cannot start parallel queries.
+        // Disabled while the request and the logo download run so repeated clicks cannot start
+        // parallel queries; it comes back only when the query fails and the dialog stays open.
         Baglan.IsEnabled = false;
         Baglan.Content = "Bağlanıyor...";
         string kod = KodKutusu.Text;
         ApiSonuc sonuc = await _api.SorgulaAsync(kod);
-        Baglan.Content = "Bağlan";
-        Baglan.IsEnabled = true;
 
         if (sonuc.Durum != ApiDurum.Tamam || sonuc.Tedarikci == null)
         {
+            Baglan.Content = "Bağlan";
+            Baglan.IsEnabled = true;
             Hata.Text = sonuc.HataMetni;
             Hata.Visibility = Visibility.Visible;
             return;

@@ -66,11 +66,10 @@ public sealed class AyarDeposu
 
     public string IkonKaydet(string kod, byte[] ico)
     {
-
         // The file name carries the first 12 hex characters of the SHA-256 of the content, so
         // identical icons reuse one file and changed ones get a new name.
-        string md5 = Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(ico)).Substring(0, 12).ToLowerInvariant();
-        string yol = Path.Combine(IkonDizini(), kod + "-" + md5 + ".ico");
+        string ozet = Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(ico)).Substring(0, 12).ToLowerInvariant();
+        string yol = Path.Combine(IkonDizini(), kod + "-" + ozet + ".ico");
         if (!File.Exists(yol))
         {
             File.WriteAllBytes(yol, ico);

@@ -42,14 +42,13 @@ public sealed class TedarikciApiClient
 
             // Checked only after the status code is a success, so error pages never reach the JSON
             // parser or the panel check.
-            string gövde = await yanit.Content.ReadAsStringAsync();
-            var ham = JsonSerializer.Deserialize<Tedarikci>(gövde);
+            string govde = await yanit.Content.ReadAsStringAsync();
+            var t = JsonSerializer.Deserialize<Tedarikci>(govde);
             // A null body or a panel address that fails the navigation rule is reported as a
             // server fault, never returned as a supplier.
-            if (ham is null || !NavigasyonKurali.PanelAdresiGuvenli(ham.PanelUrl))
+            if (t is null || !NavigasyonKurali.PanelAdresiGuvenli(t.PanelUrl))
                 return new ApiSonuc(ApiDurum.Sunucu);
 
-            Tedarikci t = ham;
             // The response carries no code, so the queried code is stored here to tie the saved
             // record back to it.
             t.Kod = kod;

@@ -16,9 +16,9 @@ public static class IkonUretici
         try
         {
             using MemoryStream akis = new(veri);
-            BitmapDecoder kod = BitmapDecoder.Create(akis, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
+            BitmapDecoder cozucu = BitmapDecoder.Create(akis, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
             // The widest frame is used as the source so downscaling keeps the most detail.
-            kaynak = kod.Frames.OrderByDescending(f => f.PixelWidth).First();
+            kaynak = cozucu.Frames.OrderByDescending(f => f.PixelWidth).First();
         }
         catch (Exception ex) when (ex is NotSupportedException or FileFormatException or ArgumentException or InvalidOperationException or IOException or System.Runtime.InteropServices.COMException)
         {
@@ -41,8 +41,8 @@ public static class IkonUretici
         int ofset = 6 + 16 * pngler.Count;
         for (int i = 0; i < pngler.Count; i++)
         {
-            int bKenar = Boyutlar[i] >= 256 ? 0 : Boyutlar[i]; // 0 = 256px
-            w.Write((byte)bKenar); w.Write((byte)bKenar); w.Write((byte)0); w.Write((byte)0);
+            int kenar = Boyutlar[i] >= 256 ? 0 : Boyutlar[i]; // 0 = 256px
+            w.Write((byte)kenar); w.Write((byte)kenar); w.Write((byte)0); w.Write((byte)0);
             // One color plane at 32 bits per pixel; each entry holds PNG data.
             w.Write((ushort)1); w.Write((ushort)32);
             w.Write((uint)pngler[i].Length); w.Write((uint)ofset);
@@ -70,10 +70,10 @@ public static class IkonUretici
         }
         RenderTargetBitmap karo = new(boyut, boyut, 96, 96, PixelFormats.Pbgra32);
         karo.Render(gorsel);
-        PngBitmapEncoder kod = new();
-        kod.Frames.Add(BitmapFrame.Create(karo));
+        PngBitmapEncoder kodlayici = new();
+        kodlayici.Frames.Add(BitmapFrame.Create(karo));
         using MemoryStream akis = new();
-        kod.Save(akis);
+        kodlayici.Save(akis);
         return akis.ToArray();
     }
 }

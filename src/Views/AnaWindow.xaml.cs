@@ -203,7 +203,7 @@ public partial class AnaWindow : Window
     {
         var icoYolu = _depo.IkonYolu(t.Kod);
         Icon = Gorsel.Ikon(icoYolu) ?? _varsayilanIkon;
-        Services.Kisayol.Uygula(t.FirmaAdi, icoYolu, _ayarlar);
+        Kisayol.Uygula(t.FirmaAdi, icoYolu, _ayarlar);
         _depo.Kaydet(_ayarlar);
     }
 

@@ -29,8 +29,8 @@ public sealed class TedarikciSekmesi : IDisposable
     public string? HataBaslik { get; private set; }
     public string? HataMetin { get; private set; }
 
-    public event System.Action? DurumDegisti;
-    public event System.Action<byte[]>? FaviconGeldi;
+    public event Action? DurumDegisti;
+    public event Action<byte[]>? FaviconGeldi;
 
     public TedarikciSekmesi(Tedarikci tedarikci, System.Windows.Window sahip)
     {
@@ -38,7 +38,7 @@ public sealed class TedarikciSekmesi : IDisposable
         _sahip = sahip;
     }
 
-    public async System.Threading.Tasks.Task BaslatAsync()
+    public async Task BaslatAsync()
     {
         try
         {
@@ -46,7 +46,7 @@ public sealed class TedarikciSekmesi : IDisposable
                 userDataFolder: AyarDeposu.ProfilDizini(Tedarikci.Kod));
             await Gorunum.EnsureCoreWebView2Async(ortam);
         }
-        catch (Exception ex) when (ex is Microsoft.Web.WebView2.Core.WebView2RuntimeNotFoundException
+        catch (Exception ex) when (ex is WebView2RuntimeNotFoundException
             or InvalidOperationException or IOException or System.Runtime.InteropServices.COMException)
         {
             HataGoster("Bileşen eksik", "Microsoft Edge WebView2 açılamadı. Uygulamayı yeniden kurmayı deneyin.");
@@ -216,7 +216,7 @@ public sealed class TedarikciSekmesi : IDisposable
         });
     }
 
-    private async System.Threading.Tasks.Task FaviconAlAsync()
+    private async Task FaviconAlAsync()
     {
         CoreWebView2 web = Gorunum.CoreWebView2;
         string favicon = web.FaviconUri;
@@ -245,8 +245,7 @@ public sealed class TedarikciSekmesi : IDisposable
                 if (yanit.IsSuccessStatusCode)
                 {
                     byte[] ham = await yanit.Content.ReadAsByteArrayAsync();
-                    int boyut = ham.Length;
-                    if (boyut > 0 && boyut <= MaxFaviconBayt)
+                    if (ham.Length > 0 && ham.Length <= MaxFaviconBayt)
                     {
                         ico = IkonUretici.IcoYap(ham);
                     }

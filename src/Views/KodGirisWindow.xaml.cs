@@ -9,7 +9,7 @@ namespace VelviRo.Views;
 public partial class KodGirisWindow : Window
 {
     private readonly AyarDeposu _depo;
-    private readonly TedarikciApiClient _api = new(null);
+    private readonly TedarikciApiClient _api = new();
     /// <summary>
     /// Guards against re-entry, because setting Text inside the handler raises TextChanged again.
     /// </summary>

@@ -4,7 +4,7 @@ namespace VelviRo.Views;
 
 public partial class SplashWindow : Window
 {
-    public SplashWindow(string logoYolu)
+    public SplashWindow(string? logoYolu)
     {
         InitializeComponent();
         // The logo is optional; with no readable file the image stays empty.

@@ -24,7 +24,7 @@ public static class Program
 
         using var tekOrnek = new Services.TekOrnek();
 
-        // Protokol bağlantısıyla gelen kod: solnomex://kod/{KOD}
+        // Protokol bağlantısıyla gelen kod: solnomex://baglan?kod={KOD}
         var protokolKodu = args
             .Select(Services.KodBicimi.ProtokoldenKod)
             .FirstOrDefault(k => k is not null);

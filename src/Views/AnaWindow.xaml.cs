@@ -39,7 +39,7 @@ public partial class AnaWindow : Window
         };
     }
 
-    /// <summary>Tarayıcıdan gelen (solnomex://kod/X) veya çift tıklanan isteği alır; pencere öne gelir.</summary>
+    /// <summary>Tarayıcıdan gelen (solnomex://baglan?kod=X) veya çift tıklanan isteği alır; pencere öne gelir.</summary>
     public void DisaridanGeldi(string? kod)
     {
         if (WindowState == WindowState.Minimized)
